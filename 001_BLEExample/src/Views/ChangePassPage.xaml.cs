@@ -1,0 +1,21 @@
+using BLEExample.Services;
+using BLEExample.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BLEExample.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ChangePassPage : ContentPage
+    {
+        public ChangePassPage()
+        {
+            InitializeComponent();
+            var dialogService = new DialogService();
+            // BindingContext is set after InitializeComponent; the XAML bindings resolve against
+            // this view model, including ChangePassword, error labels, Isloading and
+            // ChangePassCommand.
+            BindingContext = new ChangePassPageViewModel(Navigation, dialogService);
+        }
+    }
+}

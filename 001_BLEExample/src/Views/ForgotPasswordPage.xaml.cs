@@ -1,0 +1,19 @@
+using BLEExample.Services;
+using BLEExample.ViewModels;
+using BLEExample.Helpers.Converters;
+using Xamarin.Forms;
+
+namespace BLEExample.Views
+{
+    public partial class ForgotPasswordPage : ContentPage
+    {
+        public ForgotPasswordPage()
+        {
+            InitializeComponent();
+            DialogService dialogService = new DialogService();
+            // The view model gets its own DialogService instance; the XAML binds Email, TypeError,
+            // ShowEmailError, IsLoading and both commands on it.
+            BindingContext = new ForgotPasswordPageViewModel(dialogService);
+        }
+    }
+}
