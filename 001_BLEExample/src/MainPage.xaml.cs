@@ -1,12 +1,9 @@
 using BLEExample.Services;
-using BLEExample.Utils;
 using BLEExample.ViewModels;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.BLE.Abstractions.Exceptions;
-using BLEExample.Exceptions;
-using BLEExample.Resources.Languages;
 
 namespace BLEExample
 {

@@ -97,7 +97,7 @@ namespace BLEExample.ViewModels
                     }
                     else
                     {
-                        await Dialog.Message("Ocurrió un error inesperado, por favor inténtelo más tarde", "Aviso");
+                        await Dialog.ShowMessage("Ocurrió un error inesperado, por favor inténtelo más tarde", "Aviso");
                     }
                 }
             }

@@ -103,7 +103,7 @@ namespace BLEExample.ViewModels
                 }
                 else
                 {
-                    await Dialog.Message("Ocurrió un error inesperado, por favor inténtelo más tarde","Aviso");
+                    await Dialog.ShowMessage("Ocurrió un error inesperado, por favor inténtelo más tarde","Aviso");
                 }
             }
             catch (Exception e)

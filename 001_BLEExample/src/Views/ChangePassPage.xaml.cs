@@ -13,7 +13,7 @@ namespace BLEExample.Views
             InitializeComponent();
             var dialogService = new DialogService();
             // BindingContext is set after InitializeComponent; the XAML bindings resolve against
-            // this view model, including ChangePassword, error labels, Isloading and
+            // this view model, including ChangePassword, error labels, IsLoading and
             // ChangePassCommand.
             BindingContext = new ChangePassPageViewModel(Navigation, dialogService);
         }
