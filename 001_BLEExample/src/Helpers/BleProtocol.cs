@@ -9,9 +9,12 @@ namespace BLEExample.Helpers
     /// </summary>
     public class BleProtocol
     {
+        /// <summary>
+        /// A missing text, such as the empty card of DevicesPage, gives no bytes.
+        /// </summary>
         public byte[] StringToBytes(string text)
         {
-            return Encoding.UTF8.GetBytes(text);
+            return Encoding.UTF8.GetBytes(text ?? string.Empty);
         }
 
         public byte[] GenerateResponse(byte[] challenge, string uida)
