@@ -10,7 +10,7 @@ namespace BLEExample.Data
     public static class LocalDatabase
     {
         public static string DatabasePath { get; set; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BLEExample.db3");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "BLEExample.db3");
 
         public static SQLiteConnection Open<T>()
         {
