@@ -106,18 +106,17 @@ namespace BLEExample.Server
                 return user.Token;
             }
 
-            User Signed(Store store, HttpRequest request)
+            // Like WithStore, for the user whose token the request carries; 401 without one.
+            IResult WithUser(HttpRequest request, Func<Store, User, (bool Changed, IResult Result)> change) => WithStore(store =>
             {
                 var header = request.Headers.Authorization.ToString();
                 var token = header.StartsWith("Bearer ") ? header.Substring(7) : null;
-                return store.Users.FirstOrDefault(u => token != null && u.Token == token && u.TokenExpires > DateTime.UtcNow);
-            }
+                var user = store.Users.FirstOrDefault(u => token != null && u.Token == token && u.TokenExpires > DateTime.UtcNow);
+                return user == null ? (false, Reply(error: true, message: "Sesión no válida", status: 401)) : change(store, user);
+            });
 
-            IResult Cards(HttpRequest request, string code, DateTime from) => WithStore(store =>
+            IResult Cards(HttpRequest request, string code, DateTime from) => WithUser(request, (store, user) =>
             {
-                var user = Signed(store, request);
-                if (user == null)
-                    return (false, Reply(error: true, message: "Sesión no válida", status: 401));
                 if (user.DeviceLoginCode != code)
                     return (false, Reply(new { IsDeviceLoginCodeOk = false }));
                 var cards = user.Credentials.Where(c => c.ModifiedDate >= from).ToList();
@@ -158,11 +157,8 @@ namespace BLEExample.Server
                 return (false, Reply());
             }));
 
-            app.MapPost("account/restore-pass", (Account body, HttpRequest request) => WithStore(store =>
+            app.MapPost("account/restore-pass", (Account body, HttpRequest request) => WithUser(request, (store, user) =>
             {
-                var user = Signed(store, request);
-                if (user == null)
-                    return (false, Reply(error: true, message: "Sesión no válida", status: 401));
                 if (user.Password != body.Password)
                     return (false, Reply(error: true, message: "La contraseña actual no es correcta"));
                 if (body.NewPassword != body.ConfirmPassword)
@@ -184,11 +180,8 @@ namespace BLEExample.Server
             app.MapGet("credentials/new/{code}/{date}", (string code, string date, HttpRequest request) =>
                 Cards(request, code, DateTime.ParseExact(date, "yyyyMMddHHmmss", CultureInfo.InvariantCulture)));
 
-            app.MapDelete("credentials/enroll/{id}", (long id, HttpRequest request) => WithStore(store =>
+            app.MapDelete("credentials/enroll/{id}", (long id, HttpRequest request) => WithUser(request, (store, user) =>
             {
-                var user = Signed(store, request);
-                if (user == null)
-                    return (false, Reply(error: true, message: "Sesión no válida", status: 401));
                 var removed = user.Credentials.RemoveAll(c => c.Id == id && c.State == 2);
                 return (removed > 0, removed > 0 ? Reply() : Reply(error: true, message: "Tarjeta no encontrada", status: 404));
             }));
