@@ -46,14 +46,9 @@ namespace Plugin.BLE.Abstractions.Exceptions
 {
     public class DeviceConnectionException : Exception
     {
-        public DeviceConnectionException(Guid deviceId, string deviceName, string message) : base(message)
+        public DeviceConnectionException(string message) : base(message)
         {
-            DeviceId = deviceId;
-            DeviceName = deviceName;
         }
-
-        public Guid DeviceId { get; }
-        public string DeviceName { get; }
     }
 }
 
@@ -89,7 +84,6 @@ namespace Plugin.BLE.Abstractions.Contracts
 
     public interface IService
     {
-        Guid Id { get; }
         Task<IReadOnlyList<ICharacteristic>> GetCharacteristicsAsync();
     }
 

@@ -80,7 +80,7 @@ namespace Plugin.BLE
         {
             var reader = IsOn ? Readers.FirstOrDefault(r => r.Id == deviceGuid) : null;
             if (reader == null)
-                throw new DeviceConnectionException(deviceGuid, null, "The device is not in range");
+                throw new DeviceConnectionException("The device is not in range");
             return Task.FromResult<IDevice>(reader);
         }
 
@@ -110,8 +110,6 @@ namespace Plugin.BLE
         public int Rssi { get; }
         public bool HasService { get; }
         public List<string> Openings { get; } = new List<string>();
-
-        Guid IService.Id => ServiceId;
 
         public Task<IService> GetServiceAsync(Guid id, CancellationToken cancellationToken = default)
             => Task.FromResult<IService>(HasService && id == ServiceId ? this : null);
