@@ -86,10 +86,16 @@ namespace BLEExample.Tests
             Assert.Equal(2, list.Credentials[0].State);
             WaitFor(() => ServerData.Users[0].Credentials.All(c => c.Id != 103), "the revoked card's DELETE");
 
-            EditServer(s => s.Users[0].Credentials.Add(new Card { Id = 104, Name = "GIMNASIO", NumberId = "0001-2348", UIDA = "04A2B3C4D5E6FA", State = 1, AddedDate = DateTime.Now, ModifiedDate = DateTime.Now }));
+            EditServer(s =>
+            {
+                s.Users[0].Credentials.Add(new Card { Id = 104, Name = "GIMNASIO", NumberId = "0001-2348", UIDA = "04A2B3C4D5E6FA", State = 1, AddedDate = DateTime.Now, ModifiedDate = DateTime.Now });
+                var changed = s.Users[0].Credentials.Single(c => c.Id == 101);
+                changed.Name = "OFICINA NORTE";
+                changed.ModifiedDate = DateTime.Now.AddSeconds(-1);
+            });
             Tap("pull to refresh");
-            WaitFor(() => list.Credentials.Count == 4, "the new card");
-            Assert.Equal(new long[] { 104, 103, 102, 101 }, list.Credentials.Select(c => c.Id));
+            WaitFor(() => list.Credentials.Any(c => c.Name == "OFICINA NORTE"), "the new and the changed card");
+            Assert.Equal(new long[] { 104, 101, 103, 102 }, list.Credentials.Select(c => c.Id));
             Assert.Equal(4, new CrdentialManager().GetCredentailsData().Count);
         }
 

@@ -198,7 +198,9 @@ namespace BLEExample.ViewModels
                                 }
                                 else
                                 {
-                                    // Cards in any other state are added as new local rows.
+                                    // Cards in any other state replace the stored row with the
+                                    // same Id, or are added as new local rows.
+                                    localCredentials.RemoveAll(t => t.Id == credential.Id);
                                     localCredentials.Add(new CredentialModel
                                     {
                                         AddedDate = credential.AddedDate,
