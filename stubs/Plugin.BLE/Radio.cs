@@ -1,6 +1,7 @@
 // Stand-in for the phone's Bluetooth radio and the door readers in range (Plugin.BLE is not served
 // and this machine has no radio). The head or a test sets State and Readers; each Reader answers
-// the handshake of shared/DESIGN.md and records the doors it opened.
+// the handshake of shared/DESIGN.md and records the doors it opened. The radio keeps the
+// connected readers; a scan fails when the radio goes off during it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +32,7 @@ namespace Plugin.BLE
         public event EventHandler ScanTimeoutElapsed;
 
         public List<Reader> Readers { get; } = new List<Reader>();
+        public List<IDevice> ConnectedDevices { get; } = new List<IDevice>();
         public IAdapter Adapter => this;
         public bool IsOn => State == BluetoothState.On;
         public int ScanTimeout { get; set; } = 10000;
@@ -67,6 +69,8 @@ namespace Plugin.BLE
             {
                 return;
             }
+            if (!IsOn)
+                throw new InvalidOperationException("The scan stopped: Bluetooth was turned off");
             ScanTimeoutElapsed?.Invoke(this, System.EventArgs.Empty);
         }
 
@@ -81,10 +85,18 @@ namespace Plugin.BLE
             var reader = IsOn ? Readers.FirstOrDefault(r => r.Id == deviceGuid) : null;
             if (reader == null)
                 throw new DeviceConnectionException("The device is not in range");
+            lock (ConnectedDevices)
+                if (!ConnectedDevices.Contains(reader))
+                    ConnectedDevices.Add(reader);
             return Task.FromResult<IDevice>(reader);
         }
 
-        public Task DisconnectDeviceAsync(IDevice device) => Task.CompletedTask;
+        public Task DisconnectDeviceAsync(IDevice device)
+        {
+            lock (ConnectedDevices)
+                ConnectedDevices.Remove(device);
+            return Task.CompletedTask;
+        }
     }
 
     public class Reader : IDevice, IService
@@ -109,6 +121,10 @@ namespace Plugin.BLE
         public string Name { get; }
         public int Rssi { get; }
         public bool HasService { get; }
+        /// <summary>
+        /// Set, the reader fails every read, as one that drops out mid-handshake.
+        /// </summary>
+        public bool Fails { get; set; }
         public List<string> Openings { get; } = new List<string>();
 
         public Task<IService> GetServiceAsync(Guid id, CancellationToken cancellationToken = default)
@@ -124,6 +140,8 @@ namespace Plugin.BLE
 
         byte[] Read()
         {
+            if (Fails)
+                throw new InvalidOperationException(Name + " did not answer the read");
             if (result != null)
             {
                 var answer = result;

@@ -91,5 +91,45 @@ namespace BLEExample.Tests
             Tap("Usar Bluethooth");
             WaitFor(() => reader.Openings.Contains("04A2B3C4D5E6F8"), "the reader with the service opened");
         }
+
+        [Fact]
+        public void FailedScanOrReaderLeavesTheNextTryWorking()
+        {
+            var broken = new Reader("Lector 2", -40) { Fails = true };
+            var reader = new Reader("Lector 1", -60);
+            CrossBluetoothLE.Radio.Readers.AddRange(new[] { broken, reader });
+            SignedInWithCards();
+            Tap("OFICINA CENTRAL");
+            WaitForPage<AccessTagHandlePage>();
+            Tap("Usar Bluethooth");
+            CrossBluetoothLE.Radio.State = BluetoothState.Off;
+            WaitForAlert("[error] The scan stopped: Bluetooth was turned off");
+
+            CrossBluetoothLE.Radio.State = BluetoothState.On;
+            Tap("Usar Bluethooth");
+            WaitFor(() => reader.Openings.Contains("04A2B3C4D5E6F7"), "the reader after the failing one opened");
+            WaitFor(() => !ViewModel<AccessTagHandlePageViewModel>().Opening, "the end of the handshake");
+            Assert.Empty(CrossBluetoothLE.Radio.ConnectedDevices);
+        }
+
+        [Fact]
+        public void SavedReaderThatCannotServeFallsBackToAScan()
+        {
+            var other = new Reader("Otro equipo", -40, false);
+            var reader = new Reader("Lector 1", -60);
+            CrossBluetoothLE.Radio.Readers.AddRange(new[] { other, reader });
+            SignedInWithCards();
+            Tap("OFICINA CENTRAL");
+            WaitForPage<AccessTagHandlePage>();
+            var card = ViewModel<AccessTagHandlePageViewModel>();
+
+            card.Credential.DeviceId = other.Id.ToString();
+            card.UseBlueToot();
+            WaitFor(() => reader.Openings.Count == 1 && CrossBluetoothLE.Radio.ConnectedDevices.Count == 0, "the scanned reader opened");
+
+            card.Credential.DeviceId = Guid.NewGuid().ToString();
+            card.UseBlueToot();
+            WaitFor(() => reader.Openings.Count == 2, "the scanned reader opened again");
+        }
     }
 }

@@ -239,7 +239,7 @@ namespace BLEExample.ViewModels {
             {
 
                 // Opening is the guard against running scans or connections at the same time. It
-                // stays true until ConectBlueToothDevice's finally resets it.
+                // stays true until ConectBlueToothDevice's finally, or a failed scan, resets it.
                 if (Ble.State == BluetoothState.On && Opening == false)
                 {
                     Opening = true;
@@ -259,6 +259,7 @@ namespace BLEExample.ViewModels {
             }
             catch (Exception exptionMessage)
             {
+                Opening = false;
                 await this.Dialog.ShowMessage(exptionMessage.Message, "error");
             }
         }
@@ -282,98 +283,107 @@ namespace BLEExample.ViewModels {
 
                             if (Credential != null)
                             {
-                                cancellationTokenConnect = new CancellationTokenSource();
-                                //Conecta a uno de la lista de los elementos del Scan Device
-                                var DispositivoConectado = await Plugin.BLE.CrossBluetoothLE.Current.Adapter.ConnectToKnownDeviceAsync(d.Id, default(ConnectParameters), cancellationTokenConnect.Token);
-
-                                if (DispositivoConectado != null)
+                                try
                                 {
-                                    cancellationToken_S = new CancellationTokenSource();
+                                    cancellationTokenConnect = new CancellationTokenSource();
+                                    //Conecta a uno de la lista de los elementos del Scan Device
+                                    var DispositivoConectado = await Plugin.BLE.CrossBluetoothLE.Current.Adapter.ConnectToKnownDeviceAsync(d.Id, default(ConnectParameters), cancellationTokenConnect.Token);
 
-                                    var service = await DispositivoConectado.GetServiceAsync(Guid.Parse(UUID_S), cancellationToken_S.Token);
-
-                                    if (service != null)
+                                    if (DispositivoConectado != null)
                                     {
-                                        //Almacena las caracteristicas.
-                                        ICharacteristic characteristicID = null;
-                                        ICharacteristic characteristicRX = null;
-                                        ICharacteristic characteristicTX = null;
+                                        cancellationToken_S = new CancellationTokenSource();
 
-                                        // Matching the three characteristics by UUID; any one of
-                                        // them missing skips the handshake for this device.
-                                        foreach (ICharacteristic characteristic in await service.GetCharacteristicsAsync())
+                                        var service = await DispositivoConectado.GetServiceAsync(Guid.Parse(UUID_S), cancellationToken_S.Token);
+
+                                        if (service != null)
                                         {
+                                            //Almacena las caracteristicas.
+                                            ICharacteristic characteristicID = null;
+                                            ICharacteristic characteristicRX = null;
+                                            ICharacteristic characteristicTX = null;
 
-                                            if (characteristic.Id == Guid.Parse(UUID_ID))
+                                            // Matching the three characteristics by UUID; any one of
+                                            // them missing skips the handshake for this device.
+                                            foreach (ICharacteristic characteristic in await service.GetCharacteristicsAsync())
                                             {
-                                                characteristicID = characteristic;
-                                            }
 
-                                            if (characteristic.Id == Guid.Parse(UUID_RX))
-                                            {
-                                                characteristicRX = characteristic;
-                                            }
-
-                                            if (characteristic.Id == Guid.Parse(UUID_TX))
-                                            {
-                                                characteristicTX = characteristic;
-                                            }
-                                        }
-
-                                        // Handshake order is: write the UIDA, read the challenge,
-                                        // write the response, then read the result. The reader
-                                        // expects each step before the next.
-                                        if (characteristicID != null && characteristicID.CanWrite)
-                                        {
-                                            cancellationToken_ID = new CancellationTokenSource();
-
-                                            // write UIDA
-                                            await characteristicID.WriteAsync(blu.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
-
-
-                                            if (characteristicRX != null && characteristicRX.CanRead)
-                                            {
-                                                cancellationToken_RX = new CancellationTokenSource();
-
-                                                //Read Challenge
-                                                var CNG = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
-
-
-                                                //Generamos respuesta 
-                                                byte[] Answer = blu.GenerateResponse(CNG, Credential.UIDA);
-
-
-                                                if (characteristicTX != null && characteristicTX.CanWrite)
+                                                if (characteristic.Id == Guid.Parse(UUID_ID))
                                                 {
-                                                    cancellationToken_TX = new CancellationTokenSource();
-                                                    //Write Answer
-                                                    await characteristicTX.WriteAsync(Answer);
-                                                    
-                                                    cancellationToken_RX = new CancellationTokenSource();
-                                                    // The value read back after the response is
-                                                    // discarded. The read only waits for the reader to
-                                                    // finish before disconnecting.
-                                                    await characteristicRX.ReadAsync(cancellationToken_RX.Token);
-
-                                                    await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
-                                                    // Stops after the first reader that completes the
-                                                    // handshake, so only one door is triggered per scan.
-                                                    return;
+                                                    characteristicID = characteristic;
                                                 }
 
+                                                if (characteristic.Id == Guid.Parse(UUID_RX))
+                                                {
+                                                    characteristicRX = characteristic;
+                                                }
 
+                                                if (characteristic.Id == Guid.Parse(UUID_TX))
+                                                {
+                                                    characteristicTX = characteristic;
+                                                }
                                             }
 
-                                        }
-                                        characteristicID = null;
-                                        characteristicRX = null;
-                                        characteristicTX = null;
-                                    }
-                                    // Devices that lack the service or the characteristics are
-                                    // disconnected before the next one is tried.
-                                    await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
-                                }
+                                            // Handshake order is: write the UIDA, read the challenge,
+                                            // write the response, then read the result. The reader
+                                            // expects each step before the next.
+                                            if (characteristicID != null && characteristicID.CanWrite)
+                                            {
+                                                cancellationToken_ID = new CancellationTokenSource();
 
+                                                // write UIDA
+                                                await characteristicID.WriteAsync(blu.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
+
+
+                                                if (characteristicRX != null && characteristicRX.CanRead)
+                                                {
+                                                    cancellationToken_RX = new CancellationTokenSource();
+
+                                                    //Read Challenge
+                                                    var CNG = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
+
+
+                                                    //Generamos respuesta 
+                                                    byte[] Answer = blu.GenerateResponse(CNG, Credential.UIDA);
+
+
+                                                    if (characteristicTX != null && characteristicTX.CanWrite)
+                                                    {
+                                                        cancellationToken_TX = new CancellationTokenSource();
+                                                        //Write Answer
+                                                        await characteristicTX.WriteAsync(Answer);
+                                                    
+                                                        cancellationToken_RX = new CancellationTokenSource();
+                                                        // The value read back after the response is
+                                                        // discarded. The read only waits for the reader to
+                                                        // finish before disconnecting.
+                                                        await characteristicRX.ReadAsync(cancellationToken_RX.Token);
+
+                                                        await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
+                                                        // Stops after the first reader that completes the
+                                                        // handshake, so only one door is triggered per scan.
+                                                        return;
+                                                    }
+
+
+                                                }
+
+                                            }
+                                            characteristicID = null;
+                                            characteristicRX = null;
+                                            characteristicTX = null;
+                                        }
+                                        // Devices that lack the service or the characteristics are
+                                        // disconnected before the next one is tried.
+                                        await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
+                                    }
+
+                                }
+                                catch
+                                {
+                                    // A reader that fails mid-handshake is disconnected, and
+                                    // the next one is tried.
+                                    await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(d);
+                                }
                             }
                         }
                     }
@@ -533,7 +543,7 @@ namespace BLEExample.ViewModels {
                     }
                 }
             }
-            catch
+            catch (Exception exptionMessage)
             {
                 Opening = false;
                 
@@ -561,6 +571,8 @@ namespace BLEExample.ViewModels {
                 {
                     cancellationToken_TX.Cancel();
                 }
+                await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(SelectedDevice);
+                await Dialog.ShowMessage(exptionMessage.Message, "error");
             }
             finally
             {
@@ -673,8 +685,7 @@ namespace BLEExample.ViewModels {
                                         await characteristicRX.ReadAsync(cancellationToken_RX.Token);
 
                                         
-                                        // Returns without disconnecting, so the connection to the
-                                        // saved reader is left open.
+                                        await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
                                         return;
                                     }
 
@@ -682,13 +693,15 @@ namespace BLEExample.ViewModels {
                                 }
 
                             }
+                            await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
 
                         }
                         else
                         {
                             await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
-                            // Falls back to scanning when the saved reader lacks the service. The
-                            // finally block clears Opening before that scan checks it.
+                            // Falls back to scanning when the saved reader lacks the service.
+                            // Opening is cleared first, or that scan would return at once.
+                            Opening = false;
                             OnScan();
                             return;
                         }
@@ -697,6 +710,7 @@ namespace BLEExample.ViewModels {
                     else
                     {
                         await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(DispositivoConectado);
+                        Opening = false;
                         OnScan();
                     }
                 }
@@ -707,6 +721,7 @@ namespace BLEExample.ViewModels {
                 {
                     cancellationTokenConnect.Cancel();
                 }
+                Opening = false;
                 OnScan();
             }
             catch (Exception)
