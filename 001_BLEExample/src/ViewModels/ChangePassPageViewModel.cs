@@ -66,8 +66,8 @@ namespace BLEExample.ViewModels {
         }
         /// <summary>
         /// Sends the password change only after local validation passes. A 401 response renews the
-        /// token and calls this method again. All exceptions are swallowed, and IsLoading is always
-        /// cleared.
+        /// token and calls this method again. An exception shows the general error, and IsLoading is
+        /// always cleared.
         /// </summary>
         public async void ChangePass() {
             try {
@@ -112,7 +112,7 @@ namespace BLEExample.ViewModels {
 
             }
             catch {
-
+                ErrorToken(2);
             }
             finally {
 

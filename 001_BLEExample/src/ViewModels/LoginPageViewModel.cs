@@ -109,6 +109,7 @@ namespace BLEExample.ViewModels
             catch (Exception e)
             {
                 var error = e.Message;
+                await Dialog.ShowMessage("Ocurrió un error inesperado, por favor inténtelo más tarde", "Aviso");
             }
             finally
             {

@@ -254,7 +254,7 @@ namespace BLEExample.ViewModels
             }
             catch (Exception ex)
             {
-
+                ErrorToken(2);
             }
             finally
             {

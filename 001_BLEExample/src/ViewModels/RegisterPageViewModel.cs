@@ -99,7 +99,7 @@ namespace BLEExample.ViewModels
 
         /// <summary>
         /// Isloading is set before validation and reset in finally on every path. A non-OK status
-        /// other than 0 shows no message, and exceptions are swallowed.
+        /// other than 0 shows no message, and an exception shows the general error.
         /// </summary>
         public async void Register()
         {
@@ -138,7 +138,7 @@ namespace BLEExample.ViewModels
             }
             catch
             {
-
+                await Dialog.ShowMessage("Ocurrió un error inesperado, por favor inténtelo más tarde", "Aviso");
             }
             finally
             {
