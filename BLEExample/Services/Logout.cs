@@ -39,7 +39,7 @@ namespace BLEExample.Services
                 App.CurrenUser = user;
                 retry();
             }
-            else if ((int)service.StatusServer.StatusCode == 0)
+            else if (service.StatusServer.StatusCode == 0)
             {
                 error(1);
             }

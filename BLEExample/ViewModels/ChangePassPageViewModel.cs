@@ -96,7 +96,7 @@ namespace BLEExample.ViewModels {
 
                         }
                     }
-                    else if (service.StatusServer.StatusCode == (HttpStatusCode)0) {
+                    else if (service.StatusServer.StatusCode == 0) {
                         await Dialog.ShowMessage("No se pudo establecer comunicación con el servidor, Por favor compruebe su conexión a Internet", "Aviso");
                     }
                     else if (service.StatusServer.StatusCode == HttpStatusCode.Unauthorized) {

@@ -74,7 +74,7 @@ namespace BLEExample.ViewModels
                 {
                     IsLoading = true;
                     HttpService<AppUserModel> service = new HttpService<AppUserModel>();
-                    var response = await service.PostServiceDataAsync("account/forgot-pass", new AppUserModel { Email = Email }) as DataModel;
+                    var response = await service.PostServiceDataAsync("account/forgot-pass", new AppUserModel { Email = Email });
 
                     if (service.StatusServer.StatusCode == System.Net.HttpStatusCode.OK)
                     {
@@ -91,7 +91,7 @@ namespace BLEExample.ViewModels
                     {
                         await Dialog.ShowMessage("Correo no encontrado", "Aviso");
                     }
-                    else if ((int)service.StatusServer.StatusCode == 0)
+                    else if (service.StatusServer.StatusCode == 0)
                     {
                         await Dialog.ShowMessage("Por favor compruebe su conexión a Internet", "Aviso");
                     }

@@ -69,7 +69,7 @@ namespace BLEExample.ViewModels
                 // A new device code is generated for every attempt and sent with the credentials.
                 // The code stored afterwards is the one in the server reply.
                 string deviceLoginCode = DeviceCode.GenerarNuevoCode();
-                var response = await service.PostServiceDataAsync("account/login", new AppUserModel { UserName = User,Password=Password,DeviceLoginCode = deviceLoginCode}) as DataModel;
+                var response = await service.PostServiceDataAsync("account/login", new AppUserModel { UserName = User,Password=Password,DeviceLoginCode = deviceLoginCode});
 
                 if (service.StatusServer.StatusCode == HttpStatusCode.OK)
                 {
@@ -97,7 +97,7 @@ namespace BLEExample.ViewModels
                         await Dialog.ShowMessage(response.Message, "Aviso");
                     }
                 }
-                else if ((int)service.StatusServer.StatusCode == 0)
+                else if (service.StatusServer.StatusCode == 0)
                 {
                     await Dialog.ShowMessage("Por favor compruebe su conexión a Internet", "Aviso");
                 }

@@ -113,7 +113,7 @@ namespace BLEExample.ViewModels
                 if (valid)
                 {
                     HttpService<AppUserModel> service = new HttpService<AppUserModel>();
-                    var response = await service.PostServiceDataAsync("account/pre-register", RegisterM) as DataModel;
+                    var response = await service.PostServiceDataAsync("account/pre-register", RegisterM);
 
 
                     if (service.StatusServer.StatusCode == HttpStatusCode.OK)
@@ -130,7 +130,7 @@ namespace BLEExample.ViewModels
                             await Dialog.ShowMessage(response.Message, "Aviso");
                         }
                     }
-                    else if ((int)service.StatusServer.StatusCode == 0)
+                    else if (service.StatusServer.StatusCode == 0)
                     {
                         await Dialog.ShowMessage("Por favor compruebe su conexión a Internet", "Aviso");
                     }
