@@ -16,8 +16,7 @@ namespace BLEExample
         {
             InitializeComponent();
 
-            var dialogService = new DialogService();
-            mainPageViewModel = new MainPageViewModel(Navigation, dialogService);
+            mainPageViewModel = new MainPageViewModel(Navigation, new DialogService());
             BindingContext = mainPageViewModel;
 
             // Priority 1 orders this item among other toolbar items.

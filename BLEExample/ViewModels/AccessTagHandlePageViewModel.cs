@@ -171,8 +171,7 @@ namespace BLEExample.ViewModels {
 
             // Only On and Off change the icon. Every other state leaves the last icon in place.
             Ble.StateChanged += (object sender, Plugin.BLE.Abstractions.EventArgs.BluetoothStateChangedArgs arg) => {
-                var now = arg.NewState;
-                switch (now)
+                switch (arg.NewState)
                 {
                     case BluetoothState.On:
                         BluetoothIcon = "BlueIcon";

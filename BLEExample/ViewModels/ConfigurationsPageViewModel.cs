@@ -20,10 +20,9 @@ namespace BLEExample.ViewModels {
             this.LogOutCommand = new Command(LogOut);
             this.NavigateToChangePassCommand = new Command(NavigateToChangePass);
 
-            var CurrenUser = App.CurrenUser;
-            if (CurrenUser != null) {
-                this.Name = CurrenUser.Name;
-                this.UserName = CurrenUser.UserName;
+            if (App.CurrenUser != null) {
+                this.Name = App.CurrenUser.Name;
+                this.UserName = App.CurrenUser.UserName;
 
             }
         }

@@ -101,9 +101,8 @@ namespace BLEExample.ViewModels
                     }
                 }
             }
-            catch (Exception e)
+            catch
             {
-                var error = e.Message;
                 await Dialog.ShowMessage("Ocurrió un error inesperado, por favor inténtelo más tarde", "Aviso");
             }
             finally

@@ -75,16 +75,13 @@ namespace BLEExample.ViewModels
             try
             {
                 // validamos correo
-                bool isValid = IsValidEmail(Email);
-
-                if (isValid)
+                if (IsValidEmail(Email))
                 {
                     ShowEmailError = false;
                 }
             }
-            catch (Exception e)
+            catch
             {
-                var error = e.Message;
             }
             finally {
                 IsLoading = false;

@@ -106,9 +106,8 @@ namespace BLEExample.ViewModels
                     await Dialog.ShowMessage("Ocurrió un error inesperado, por favor inténtelo más tarde","Aviso");
                 }
             }
-            catch (Exception e)
+            catch
             {
-                var error = e.Message;
                 await Dialog.ShowMessage("Ocurrió un error inesperado, por favor inténtelo más tarde", "Aviso");
             }
             finally

@@ -252,7 +252,7 @@ namespace BLEExample.ViewModels
                     App.Logout.CheckToken(() => { LoadData(); }, (state) => { ErrorToken(state); });
                 }
             }
-            catch (Exception ex)
+            catch
             {
                 ErrorToken(2);
             }

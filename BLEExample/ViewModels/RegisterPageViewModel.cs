@@ -108,9 +108,7 @@ namespace BLEExample.ViewModels
                 //loading
                 Isloading = true;
                 //Validation
-                bool valid = ValidateData();
-
-                if (valid)
+                if (ValidateData())
                 {
                     HttpService<AppUserModel> service = new HttpService<AppUserModel>();
                     var response = await service.PostServiceDataAsync("account/pre-register", RegisterM);

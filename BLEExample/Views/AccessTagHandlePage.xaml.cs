@@ -19,9 +19,8 @@ namespace BLEExample.Views
 		{
 			InitializeComponent ();
 
-            DialogService dialogService = new DialogService();
             // Set after InitializeComponent so XAML bindings resolve against this view model.
-            BindingContext = new AccessTagHandlePageViewModel(credential,dialogService);
+            BindingContext = new AccessTagHandlePageViewModel(credential,new DialogService());
 		}
 	}
 }

@@ -11,11 +11,10 @@ namespace BLEExample.Views
         public ChangePassPage()
         {
             InitializeComponent();
-            var dialogService = new DialogService();
             // BindingContext is set after InitializeComponent; the XAML bindings resolve against
             // this view model, including ChangePassword, error labels, IsLoading and
             // ChangePassCommand.
-            BindingContext = new ChangePassPageViewModel(Navigation, dialogService);
+            BindingContext = new ChangePassPageViewModel(Navigation, new DialogService());
         }
     }
 }

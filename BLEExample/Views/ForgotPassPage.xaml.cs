@@ -15,9 +15,8 @@ namespace BLEExample.Views
 		public ForgotPassPage()
 		{
             InitializeComponent();
-            var dialogService = new DialogService();            
             // Set after InitializeComponent so the XAML bindings resolve against this view model.
-            BindingContext = new ForgotPassPageVieModel(dialogService);
+            BindingContext = new ForgotPassPageVieModel(new DialogService());
         }
 	}
 }

@@ -10,10 +10,9 @@ namespace BLEExample.Views
         public ForgotPasswordPage()
         {
             InitializeComponent();
-            DialogService dialogService = new DialogService();
             // The view model gets its own DialogService instance; the XAML binds Email, TypeError,
             // ShowEmailError, IsLoading and both commands on it.
-            BindingContext = new ForgotPasswordPageViewModel(dialogService);
+            BindingContext = new ForgotPasswordPageViewModel(new DialogService());
         }
     }
 }

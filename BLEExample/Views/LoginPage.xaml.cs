@@ -15,9 +15,8 @@ namespace BLEExample.Views
         public LoginPage()
         {
             InitializeComponent();
-            var dialog = new DialogService();
             // Passes this page's Navigation so the view model can push pages from this page.
-            BindingContext = new LoginPageViewModel(Navigation, dialog);
+            BindingContext = new LoginPageViewModel(Navigation, new DialogService());
         }
     }
 }

@@ -13,11 +13,9 @@ namespace BLEExample.Views
             // Must run before BindingContext is set.
             InitializeComponent();
 
-            DialogService dialog = new DialogService();
-
             // The view model gets this page's Navigation, so navigation it performs runs on this
             // page's stack.
-            this.BindingContext = new RegisterPageViewModel(Navigation, dialog);
+            this.BindingContext = new RegisterPageViewModel(Navigation, new DialogService());
         }
     }
 }
