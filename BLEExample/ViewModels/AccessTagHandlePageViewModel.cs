@@ -76,7 +76,7 @@ namespace BLEExample.ViewModels {
         /// is reached after four ticks past the first.
         /// </summary>
         private int _timeOut = 5; 
-        private BleProtocol blu;
+        private BleProtocol bleProtocol;
         private int _timeCount;
         private bool _allowTimer;
         private string _state;
@@ -103,7 +103,7 @@ namespace BLEExample.ViewModels {
         private string colorFrame;
         private string bluetoothIcon;
         private bool bluetoothPermission;
-        private IPermissionsService service;
+        private IPermissionsService permissionsService;
         private double bluetoothOpacity;
         public AccessTagHandlePageViewModel(CredentialModel credential, IDialogService dialog)
         {
@@ -114,7 +114,7 @@ namespace BLEExample.ViewModels {
             QrCode = "MACE:" + Credential.UIDA;
             ColorFrame = "#ffffff";
             
-            blu = new BleProtocol();
+            bleProtocol = new BleProtocol();
             Opening = false;
             _timeCount = 1;
             _allowTimer = false;
@@ -122,10 +122,10 @@ namespace BLEExample.ViewModels {
             UseBlueTootCommand = new Command(CheckForScan);
             OnScanCommand = new Command(OnScan);
             ConnectBlueTootCommand = new Command(ConectBlueToot);
-            service = DependencyService.Get<IPermissionsService>();
+            permissionsService = DependencyService.Get<IPermissionsService>();
             // Permission is checked once here and cached. CheckForScan checks it again only while
             // the cached value is false.
-            bluetoothPermission = service.CheckPermissions();
+            bluetoothPermission = permissionsService.CheckPermissions();
             InitBluetooh();
             CheckForBluetoothState();
         }
@@ -206,7 +206,7 @@ namespace BLEExample.ViewModels {
             // icon turns on right away, before the radio check.
             if (!bluetoothPermission)
             {
-                bluetoothPermission = service.CheckPermissions();
+                bluetoothPermission = permissionsService.CheckPermissions();
                 if (!bluetoothPermission)
                 {
                     Dialog.ShowMessage("Para usar esta funcion es necesario conceder los permisos solicitados, vaya a las configuraciones de su equipo en la seccion de aplicaciones y active los permisos de bluetooth para esta aplicación", "Permisos denegados");
@@ -256,10 +256,10 @@ namespace BLEExample.ViewModels {
                 }
 
             }
-            catch (Exception exptionMessage)
+            catch (Exception exception)
             {
                 Opening = false;
-                await this.Dialog.ShowMessage(exptionMessage.Message, "error");
+                await this.Dialog.ShowMessage(exception.Message, "error");
             }
         }
 
@@ -330,7 +330,7 @@ namespace BLEExample.ViewModels {
                                                 cancellationToken_ID = new CancellationTokenSource();
 
                                                 // write UIDA
-                                                await characteristicID.WriteAsync(blu.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
+                                                await characteristicID.WriteAsync(bleProtocol.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
 
 
                                                 if (characteristicRX != null && characteristicRX.CanRead)
@@ -338,11 +338,11 @@ namespace BLEExample.ViewModels {
                                                     cancellationToken_RX = new CancellationTokenSource();
 
                                                     //Read Challenge
-                                                    var CNG = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
+                                                    var challenge = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
 
 
                                                     //Generamos respuesta 
-                                                    byte[] Answer = blu.GenerateResponse(CNG, Credential.UIDA);
+                                                    byte[] Answer = bleProtocol.GenerateResponse(challenge, Credential.UIDA);
 
 
                                                     if (characteristicTX != null && characteristicTX.CanWrite)
@@ -502,7 +502,7 @@ namespace BLEExample.ViewModels {
                                 cancellationToken_ID = new CancellationTokenSource();
 
                                 // write UIDA
-                                await characteristicID.WriteAsync(blu.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
+                                await characteristicID.WriteAsync(bleProtocol.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
 
 
                                 if (characteristicRX != null && characteristicRX.CanRead)
@@ -510,11 +510,11 @@ namespace BLEExample.ViewModels {
                                     cancellationToken_RX = new CancellationTokenSource();
 
                                     //Read Challenge
-                                    var CNG = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
+                                    var challenge = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
 
 
                                     //Generamos respuesta 
-                                    byte[] Answer = blu.GenerateResponse(CNG, Credential.UIDA);
+                                    byte[] Answer = bleProtocol.GenerateResponse(challenge, Credential.UIDA);
 
 
                                     if (characteristicTX != null && characteristicTX.CanWrite)
@@ -542,7 +542,7 @@ namespace BLEExample.ViewModels {
                     }
                 }
             }
-            catch (Exception exptionMessage)
+            catch (Exception exception)
             {
                 Opening = false;
                 
@@ -571,7 +571,7 @@ namespace BLEExample.ViewModels {
                     cancellationToken_TX.Cancel();
                 }
                 await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(SelectedDevice);
-                await Dialog.ShowMessage(exptionMessage.Message, "error");
+                await Dialog.ShowMessage(exception.Message, "error");
             }
             finally
             {
@@ -659,7 +659,7 @@ namespace BLEExample.ViewModels {
                                 cancellationToken_ID = new CancellationTokenSource();
 
                                 // write UIDA
-                                await characteristicID.WriteAsync(blu.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
+                                await characteristicID.WriteAsync(bleProtocol.StringToBytes(Credential.UIDA), cancellationToken_ID.Token);
 
 
                                 if (characteristicRX != null && characteristicRX.CanRead)
@@ -667,11 +667,11 @@ namespace BLEExample.ViewModels {
                                     cancellationToken_RX = new CancellationTokenSource();
 
                                     //Read Challenge
-                                    var CNG = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
+                                    var challenge = await characteristicRX.ReadAsync(cancellationToken_RX.Token);
 
 
                                     //Generamos respuesta 
-                                    byte[] Answer = blu.GenerateResponse(CNG, Credential.UIDA);
+                                    byte[] Answer = bleProtocol.GenerateResponse(challenge, Credential.UIDA);
 
 
                                     if (characteristicTX != null && characteristicTX.CanWrite)

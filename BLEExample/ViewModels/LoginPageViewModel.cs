@@ -40,10 +40,10 @@ namespace BLEExample.ViewModels
             appUserManager = new AppUserManager();
             LoginCommand = new Command(OnLoginClicked);
             RegisterCommand = new Command(Register);
-            ForgotPasswordCommand = new Command(ForgotPasswordC);
+            ForgotPasswordCommand = new Command(ForgotPassword);
         }
 
-        void ForgotPasswordC()
+        void ForgotPassword()
         {
             Navigation.PushAsync(new ForgotPassPage());
         }

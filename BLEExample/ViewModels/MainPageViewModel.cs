@@ -23,7 +23,7 @@ namespace BLEExample.ViewModels
         //Multiple Credentials paginated
         CrdentialManager CredentialRepositiry;
 
-        ObservableCollection<CredentialModel> credential;
+        ObservableCollection<CredentialModel> credentials;
 
         //Data binding credential
         bool showEmptyState;
@@ -52,8 +52,8 @@ namespace BLEExample.ViewModels
 
         public ObservableCollection<CredentialModel> Credentials
         {
-            get => credential;
-            set => SetProperty(ref credential, value);
+            get => credentials;
+            set => SetProperty(ref credentials, value);
         }
 
         public ICommand ItemSelectedCommand { get; set; }
@@ -175,10 +175,10 @@ namespace BLEExample.ViewModels
                                 // credentials/enroll/{id}.
                                 if (credential.State == 2)
                                 {
-                                    CredentialModel cloudCredential = localCredentials.Where(t => t.Id == credential.Id).FirstOrDefault();
-                                    if (cloudCredential != null)
+                                    CredentialModel localCredential = localCredentials.Where(t => t.Id == credential.Id).FirstOrDefault();
+                                    if (localCredential != null)
                                     {
-                                        cloudCredential.State = 2;
+                                        localCredential.State = 2;
                                         await service.DeleteRestServiceDataAsync(string.Format("credentials/enroll/{0}", credential.Id));
                                     }
                                     else
@@ -216,12 +216,12 @@ namespace BLEExample.ViewModels
                             }
 
                             //Newer than older
-                            ObservableCollection<CredentialModel> objectModel = new ObservableCollection<CredentialModel>(localCredentials.OrderByDescending(x => x.ModifiedDate).ToList());
+                            ObservableCollection<CredentialModel> mergedCredentials = new ObservableCollection<CredentialModel>(localCredentials.OrderByDescending(x => x.ModifiedDate).ToList());
                             // The whole table is replaced by the merged list.
                             CredentialRepositiry.ClearTable();
-                            CredentialRepositiry.SaveAllData(objectModel);
+                            CredentialRepositiry.SaveAllData(mergedCredentials);
 
-                            Credentials = objectModel;
+                            Credentials = mergedCredentials;
                         }
                         else
                         {
