@@ -243,9 +243,8 @@ namespace BLEExample.ViewModels {
                 {
                     Opening = true;
                     // A new list replaces the old one, so results from an earlier scan are never
-                    // reused. The Clear call that follows has no effect on the new list.
+                    // reused.
                     DeviceList = new List<IDevice>();
-                    DeviceList.Clear();
 
                     // The scan is awaited until it ends at the timeout, so the connect step sees
                     // the complete list, already sorted by RSSI.
@@ -367,9 +366,6 @@ namespace BLEExample.ViewModels {
                                                 }
 
                                             }
-                                            characteristicID = null;
-                                            characteristicRX = null;
-                                            characteristicTX = null;
                                         }
                                         // Devices that lack the service or the characteristics are
                                         // disconnected before the next one is tried.
